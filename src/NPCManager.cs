@@ -424,11 +424,10 @@ public class NPCManager : MonoBehaviour
 
             poiController.alerted = value; 
         }
-        // Calling this again with true starts a second cooldown and overwrites the handle, so only
-        // the newest coroutine can be stopped later.
         if (value == true)
         {
-            // Start auto-cooldown
+            // Start auto-cooldown, restarting one that still runs
+            if (cooldownCoroutine != null) { StopCoroutine(cooldownCoroutine); }
             cooldownCoroutine = StartCoroutine(POIAlertCooldown());
             GameObject.Find("UIDocumentManager").GetComponent<UIDocumentManager>().Show("Alert");
             GlobalAudioController.Instance.Play("Alert");
