@@ -11,10 +11,10 @@ public class UIDocumentManagerTests
     public UIDocumentManagerTests()
     {
         Engine.NewScene();
-        UIDocument alertDoc = Build.Object<UIDocument>("Alert"), lossDoc = Build.Object<UIDocument>("Loss");
+        UIDocument alertDoc = Scene.Make<UIDocument>("Alert"), lossDoc = Scene.Make<UIDocument>("Loss");
         alert = alertDoc.rootVisualElement;
         loss = lossDoc.rootVisualElement;
-        manager = Build.Object<UIDocumentManager>("UIDocumentManager", default, m =>
+        manager = Scene.Make<UIDocumentManager>("UIDocumentManager", default, m =>
         {
             m.documents = new List<UIDocument> { alertDoc, lossDoc };
             m.hideOnAwake = new List<string> { "Alert" };
@@ -116,7 +116,7 @@ public class NumberInterpolatorTests
         Engine.Frame(0.5f);
         List<T> values = new List<T>();
         bool completed = false;
-        Build.Object<MonoBehaviour>("Host").StartCoroutine(interpolation(values.Add, () => completed = true));
+        Scene.Make<MonoBehaviour>("Host").StartCoroutine(interpolation(values.Add, () => completed = true));
         for (int i = 0; i < frames; i++)
             Engine.Frame(0.5f);
         Assert.True(completed);

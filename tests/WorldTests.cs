@@ -9,7 +9,7 @@ public class SimpleInventoryTests
     public SimpleInventoryTests()
     {
         Engine.NewScene();
-        inventory = Build.Object<SimpleInventory>("Inventory");
+        inventory = Scene.Make<SimpleInventory>("Inventory");
     }
 
     [Fact]
@@ -51,14 +51,14 @@ public class RoomTests
     public RoomTests() => Engine.NewScene();
 
     private static Room MakeRoom(string name, float x)
-        => Build.Object<Room>(name, new Vector3(x, 1.5f, 0f), r =>
+        => Scene.Make<Room>(name, new Vector3(x, 1.5f, 0f), r =>
         {
             Engine.Set(r, "roomName", name);
             r.GetComponent<BoxCollider>().size = new Vector3(10f, 3f, 10f);
         });
 
     private static RoomManager MakeManager(float excludedChance, params string[] excluded)
-        => Build.Object<RoomManager>("RoomManager", default, m =>
+        => Scene.Make<RoomManager>("RoomManager", default, m =>
         {
             Engine.Set(m, "excludedRooms", new List<string>(excluded));
             Engine.Set(m, "excludedRoomChance", excludedChance);
@@ -69,14 +69,14 @@ public class RoomTests
     {
         MakeRoom("Ballroom", 0f);
         GameObject npc = new GameObject("Guest") { tag = "NPC" }, waiter = new GameObject("Waiter");
-        Build.Box(npc, Vector3.zero).transform.position = new Vector3(20f, 0.5f, 0f);
-        Build.Box(waiter, Vector3.zero).transform.position = new Vector3(20f, 0.5f, 0f);
+        Scene.Box(npc, Vector3.zero, Vector3.zero).transform.position = new Vector3(20f, 0.5f, 0f);
+        Scene.Box(waiter, Vector3.zero, Vector3.zero).transform.position = new Vector3(20f, 0.5f, 0f);
         Engine.Frame(0.1f);
 
         npc.transform.position = waiter.transform.position = new Vector3(0f, 0.5f, 0f);
-        Assert.Equal("Guest entered room Ballroom\n", Build.Log(() => Engine.Frame(0.1f)));
+        Assert.Equal("Guest entered room Ballroom\n", Capture.Log(() => Engine.Frame(0.1f)));
         npc.transform.position = waiter.transform.position = new Vector3(20f, 0.5f, 0f);
-        Assert.Equal("Guest exited room Ballroom\n", Build.Log(() => Engine.Frame(0.1f)));
+        Assert.Equal("Guest exited room Ballroom\n", Capture.Log(() => Engine.Frame(0.1f)));
     }
 
     [Fact]
@@ -85,7 +85,7 @@ public class RoomTests
         Room first = MakeRoom("Ballroom", 0f);
         MakeRoom("Ballroom", 20f);
         RoomManager manager = null;
-        Assert.Contains("Duplicate room name detected: Ballroom", Build.Log(() => manager = MakeManager(0f)));
+        Assert.Contains("Duplicate room name detected: Ballroom", Capture.Log(() => manager = MakeManager(0f)));
         Assert.True(manager.TryGetRoom("Ballroom", out Room found));
         Assert.Same(first, found);
     }
@@ -122,7 +122,7 @@ public class RoomTests
         }
 
         Vector3 unknown = default;
-        Assert.Contains("Room not found: Attic", Build.Log(() => unknown = manager.GetRandomPointInRoom("Attic")));
+        Assert.Contains("Room not found: Attic", Capture.Log(() => unknown = manager.GetRandomPointInRoom("Attic")));
         Assert.Equal(Vector3.zero, unknown);
     }
 
@@ -152,11 +152,11 @@ public class StealthDetectorTests
     public void CountsNpcsInsideAndNeverGoesBelowZero()
     {
         Engine.NewScene();
-        StealthDetector detector = Build.Object<StealthDetector>("StealthDetector");
-        Build.Box(detector.gameObject, new Vector3(4f, 2f, 4f), true);
+        StealthDetector detector = Scene.Make<StealthDetector>("StealthDetector");
+        Scene.Box(detector.gameObject, Vector3.zero, new Vector3(4f, 2f, 4f), true);
         GameObject guest = new GameObject("Guest") { tag = "NPC" }, stranger = new GameObject("Stranger");
-        Build.Box(guest, new Vector3(1f, 1f, 1f));
-        Build.Box(stranger, new Vector3(1f, 1f, 1f));
+        Scene.Box(guest, Vector3.zero, new Vector3(1f, 1f, 1f));
+        Scene.Box(stranger, Vector3.zero, new Vector3(1f, 1f, 1f));
         Engine.Frame(0.1f);
         Assert.Equal(1, detector.npcCount);
 
@@ -177,7 +177,7 @@ public class CameraPlayerVisibilityTests
     {
         Engine.NewScene();
         player = new GameObject("Player") { tag = "Player" }.transform;
-        Build.Object<CameraPlayerVisibility>("Main Camera", new Vector3(0f, 1f, -10f), c =>
+        Scene.Make<CameraPlayerVisibility>("Main Camera", new Vector3(0f, 1f, -10f), c =>
         {
             Engine.Set(c, "player", player);
             Engine.Set(c, "occlusionLayers", (LayerMask)(1 << 6));
@@ -189,7 +189,7 @@ public class CameraPlayerVisibilityTests
     {
         go.layer = 6;
         go.transform.position = new Vector3(0f, 1f, z);
-        Build.Box(go, new Vector3(4f, 2f, 0.5f));
+        Scene.Box(go, Vector3.zero, new Vector3(4f, 2f, 0.5f));
         MeshRenderer renderer = go.AddComponent<MeshRenderer>();
         renderer.sharedMaterials = new[] { wallMaterial };
         return renderer;
@@ -231,15 +231,15 @@ public class GlobalAudioControllerTests
     public void PlaysAndStopsClipsByName()
     {
         Engine.NewScene();
-        GlobalAudioController audio = Build.Object<GlobalAudioController>("GlobalAudioController", default, a =>
+        GlobalAudioController audio = Scene.Make<GlobalAudioController>("GlobalAudioController", default, a =>
             Engine.Set(a, "clips", new List<AudioClip> { AudioClip.Create("Alert", 1, 1, 44100, false) }));
 
-        Assert.Equal("[audio] play Alert (loop)\n", Build.Log(() => audio.Play("Alert")));
+        Assert.Equal("[audio] play Alert (loop)\n", Capture.Log(() => audio.Play("Alert")));
         AudioSource source = audio.GetComponent<AudioSource>();
         Assert.True(source.isPlaying && source.loop);
         audio.Stop("Alert");
         Assert.False(source.isPlaying);
 
-        Assert.Equal("Warning: Unknown audio clip: Siren\n", Build.Log(() => audio.Play("Siren")));
+        Assert.Equal("Warning: Unknown audio clip: Siren\n", Capture.Log(() => audio.Play("Siren")));
     }
 }
