@@ -14,18 +14,12 @@ namespace UnityEngine
         private readonly Dictionary<string, object> properties = new Dictionary<string, object>();
         private readonly HashSet<string> keywords = new HashSet<string>();
 
-        public Shader shader;
         public int renderQueue = 2000;
 
-        public Material(Shader shader)
-        {
-            this.shader = shader;
-            name = shader.name;
-        }
+        public Material(Shader shader) => name = shader.name;
 
         public Material(Material source)
         {
-            shader = source.shader;
             name = source.name;
             renderQueue = source.renderQueue;
             properties = new Dictionary<string, object>(source.properties);
