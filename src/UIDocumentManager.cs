@@ -86,6 +86,10 @@ public class UIDocumentManager : MonoBehaviour
         if (root == null)
             return;
 
+        // A running fade would otherwise finish later and undo this.
+        if (activeFades.Remove(Get(id), out var fade))
+            StopCoroutine(fade);
+
         root.style.display = DisplayStyle.Flex;
         root.style.opacity = 1f;
     }
@@ -281,12 +285,15 @@ public class UIDocumentManager : MonoBehaviour
     {
         foreach (var doc in documentMap.Values)
         {
-            // Unlike Show or Hide, this cancels running fades, which would otherwise bring panels
-            // back.
+            // Unlike Hide, this cancels running fades, which would otherwise bring panels back.
             if (activeFades.TryGetValue(doc, out var routine))
                 StopCoroutine(routine);
 
+            // A disabled document has no root to hide.
             var root = doc.rootVisualElement;
+            if (root == null)
+                continue;
+
             root.style.opacity = 0f;
             root.style.display = DisplayStyle.None;
         }

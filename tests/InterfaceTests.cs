@@ -76,6 +76,14 @@ public class UIDocumentManagerTests
         for (int i = 0; i < 4; i++)
             Engine.Frame(0.1f);
         Assert.Equal((DisplayStyle.None, 0f), (alert.style.display, alert.style.opacity));
+
+        // Show during a fade-out ends that fade, so the panel stays shown.
+        manager.FadeOut("Loss", 0.4f);
+        Engine.Frame(0.1f);
+        manager.Show("Loss");
+        for (int i = 0; i < 5; i++)
+            Engine.Frame(0.1f);
+        Assert.Equal((DisplayStyle.Flex, 1f), (loss.style.display, loss.style.opacity));
     }
 
     [Fact]
@@ -86,6 +94,13 @@ public class UIDocumentManagerTests
         for (int i = 0; i < 5; i++)
             Engine.Frame(0.1f);
         Assert.Equal((DisplayStyle.None, 0f), (alert.style.display, alert.style.opacity));
+        Assert.False(manager.IsVisible("Loss"));
+
+        // A disabled document is passed over, and the rest are still hidden.
+        manager.Show("Alert");
+        manager.Show("Loss");
+        manager.Get("Alert").gameObject.SetActive(false);
+        manager.HideAll();
         Assert.False(manager.IsVisible("Loss"));
     }
 

@@ -30,7 +30,8 @@ namespace UnityEngine.UIElements
     {
         [NonSerialized] private VisualElement root = new VisualElement();
 
-        public VisualElement rootVisualElement => root;
+        // As in Unity, an inactive document has no root; here the same one comes back.
+        public VisualElement rootVisualElement => gameObject.activeInHierarchy ? root : null;
         public float sortingOrder;
     }
 }
