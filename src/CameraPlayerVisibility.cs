@@ -88,7 +88,7 @@ public class CameraPlayerVisibility : MonoBehaviour
     {
         FadeData data = new FadeData();
         // The shared materials are kept so Restore can put them back. The per-renderer copies made
-        // below replace them and are not destroyed here.
+        // below replace them until Restore destroys them.
         data.originalMaterials = r.sharedMaterials;
 
         Material[] mats = new Material[data.originalMaterials.Length];
@@ -111,7 +111,13 @@ public class CameraPlayerVisibility : MonoBehaviour
         if (!fadedRenderers.TryGetValue(r, out FadeData data))
             return;
 
-        r.materials = data.originalMaterials;
+        // A renderer destroyed while faded only leaves the map.
+        if (r != null)
+        {
+            foreach (Material m in r.sharedMaterials)
+                Destroy(m);
+            r.materials = data.originalMaterials;
+        }
         fadedRenderers.Remove(r);
     }
 
@@ -120,9 +126,12 @@ public class CameraPlayerVisibility : MonoBehaviour
         // Force URP material into Transparent mode
         m.SetFloat("_Surface", 1f); // 1 = Transparent
         m.SetFloat("_Blend", 1f); // premultiplied alpha
+        m.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.One);
+        m.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
 
         m.SetInt("_ZWrite", 0);
 
+        m.EnableKeyword("_SURFACE_TYPE_TRANSPARENT");
         m.DisableKeyword("_ALPHATEST_ON");
         m.DisableKeyword("_ALPHABLEND_ON");
         m.EnableKeyword("_ALPHAPREMULTIPLY_ON");

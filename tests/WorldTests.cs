@@ -204,12 +204,21 @@ public class CameraPlayerVisibilityTests
         Assert.NotSame(wallMaterial, faded);
         Assert.Equal(3000, faded.renderQueue);
         Assert.Equal(0.05f, faded.GetColor("_BaseColor").a);
-        Assert.True(faded.IsKeywordEnabled("_ALPHAPREMULTIPLY_ON"));
+        Assert.True(faded.IsKeywordEnabled("_ALPHAPREMULTIPLY_ON") && faded.IsKeywordEnabled("_SURFACE_TYPE_TRANSPARENT"));
+        Assert.Equal((1, 10), (faded.GetInt("_SrcBlend"), faded.GetInt("_DstBlend")));
         Assert.Equal(1f, wallMaterial.GetColor("_BaseColor").a);
 
         wall.transform.position = new Vector3(20f, 1f, -5f);
         Engine.Frame(0.1f);
         Assert.Same(wallMaterial, wall.materials[0]);
+        Assert.True(faded == null);
+
+        // A wall destroyed while faded is let go.
+        Renderer door = Blocker(new GameObject("Door"), -5f);
+        Engine.Frame(0.1f);
+        Object.Destroy(door.gameObject);
+        Engine.Frame(0.1f);
+        Engine.Frame(0.1f);
     }
 
     [Fact]

@@ -38,6 +38,12 @@ namespace UnityEngine
 
     public enum FindObjectsSortMode { None, InstanceID }
 
+    // Thrown, as in Unity, when a destroyed object is used.
+    public class MissingReferenceException : SystemException
+    {
+        public MissingReferenceException(string message) : base(message) { }
+    }
+
     public class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();

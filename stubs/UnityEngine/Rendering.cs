@@ -31,6 +31,7 @@ namespace UnityEngine
         public void SetFloat(string property, float value) => properties[property] = value;
         public void SetInt(string property, int value) => properties[property] = value;
         public void SetColor(string property, Color value) => properties[property] = value;
+        public int GetInt(string property) => Convert.ToInt32(properties[property]);
         public Color GetColor(string property) => properties.TryGetValue(property, out object v) ? (Color)v : default;
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
         public void DisableKeyword(string keyword) => keywords.Remove(keyword);
@@ -44,7 +45,7 @@ namespace UnityEngine
 
         // One array behind both, as nothing here tells shared materials from instanced ones.
         public Material[] sharedMaterials { get => materialArray; set => materialArray = value; }
-        public Material[] materials { get => materialArray; set => materialArray = value; }
+        public Material[] materials { get => materialArray; set => materialArray = destroyed ? throw new MissingReferenceException(name) : value; }
 
         // This renderer's own copy of its first material, made on first use.
         public Material material
@@ -68,6 +69,5 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    // Only here so that the namespace exists.
-    public enum ShadowCastingMode { Off, On }
+    public enum BlendMode { One = 1, OneMinusSrcAlpha = 10 }
 }
