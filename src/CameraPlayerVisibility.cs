@@ -47,7 +47,7 @@ public class CameraPlayerVisibility : MonoBehaviour
 
             // The whole hierarchy of each hit root is faded, so hitting any child fades every
             // renderer under that root.
-            if (rootHit.name == "Player") continue;
+            if (rootHit == player.root) continue;
 
             if (hit.collider.CompareTag("NPC")) // ignore this one too
                 continue;
