@@ -58,7 +58,7 @@ public class POIController : MonoBehaviour
         npc.isPoi = true;
 
         if (!visionCone)
-            visionCone = transform.Find("VisionCone").gameObject;
+            visionCone = transform.Find("VisionCone")?.gameObject;
 
         if (visionCone != null)
         {
