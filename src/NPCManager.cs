@@ -77,7 +77,8 @@ public class NPCManager : MonoBehaviour
         }
 
         // Debug moments check
-        moveTimer += Time.deltaTime;
+        if (debugMovements)
+            moveTimer += Time.deltaTime;
         if (debugMovements && moveTimer >= moveCommandInterval)
         {
             moveTimer -= moveCommandInterval;
@@ -85,9 +86,10 @@ public class NPCManager : MonoBehaviour
         }
 
         // NPC movement decisions
-        npcDecisionTimer += Time.deltaTime;
-        // Debug movement and normal decisions are exclusive; the decision timer still accumulates
-        // while debugging, so the first decision after switching back can fire straight away.
+        // Debug movement and normal decisions are exclusive, and each timer only runs in its own
+        // mode, so switching modes does not fire a backlog of rounds.
+        if (!debugMovements)
+            npcDecisionTimer += Time.deltaTime;
         if (!debugMovements && npcDecisionTimer >= npcDecisionInterval)
         {
             npcDecisionTimer -= npcDecisionInterval;
