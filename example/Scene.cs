@@ -102,7 +102,7 @@ public static class Scene
         return renderer;
     }
 
-    private static Material Lit()
+    public static Material Lit()
     {
         Material material = new Material(Shader.Find("Universal Render Pipeline/Lit"));
         material.SetColor("_BaseColor", new Color(1f, 1f, 1f));

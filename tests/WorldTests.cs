@@ -171,7 +171,7 @@ public class StealthDetectorTests
 public class CameraPlayerVisibilityTests
 {
     private readonly Transform player;
-    private readonly Material wallMaterial = new Material(Shader.Find("Universal Render Pipeline/Lit"));
+    private readonly Material wallMaterial = Scene.Lit();
 
     public CameraPlayerVisibilityTests()
     {
@@ -180,14 +180,13 @@ public class CameraPlayerVisibilityTests
         Scene.Make<CameraPlayerVisibility>("Main Camera", new Vector3(0f, 1f, -10f), c =>
         {
             Engine.Set(c, "player", player);
-            Engine.Set(c, "occlusionLayers", (LayerMask)(1 << 6));
+            Engine.Set(c, "occlusionLayers", (LayerMask)(1 << Scene.WallLayer));
         });
-        wallMaterial.SetColor("_BaseColor", new Color(1f, 1f, 1f));
     }
 
     private Renderer Blocker(GameObject go, float z)
     {
-        go.layer = 6;
+        go.layer = Scene.WallLayer;
         go.transform.position = new Vector3(0f, 1f, z);
         Scene.Box(go, Vector3.zero, new Vector3(4f, 2f, 0.5f));
         MeshRenderer renderer = go.AddComponent<MeshRenderer>();
