@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.AI;
-using UnityEngine.Rendering;
 using System.Collections.Generic;
 
 public class NPCManager : MonoBehaviour

@@ -1,7 +1,3 @@
-using System;
-using UnityEngine;
-using UnityEngine.UIElements;
-
 [System.Serializable]
 public struct UIDocumentLayer
 {
