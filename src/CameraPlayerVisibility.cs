@@ -25,7 +25,7 @@ public class CameraPlayerVisibility : MonoBehaviour
         if (player == null) return;
 
         Vector3 start = transform.position;
-        Vector3 direction = (player.position - start);
+        Vector3 direction = player.position - start;
         float distance = direction.magnitude;
 
         RaycastHit[] hits = Physics.SphereCastAll(

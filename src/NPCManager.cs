@@ -75,7 +75,7 @@ public class NPCManager : MonoBehaviour
             RunTick();
         }
 
-        // Debug moments check
+        // Debug movements check
         if (debugMovements)
             moveTimer += Time.deltaTime;
         if (debugMovements && moveTimer >= moveCommandInterval)
@@ -425,7 +425,7 @@ public class NPCManager : MonoBehaviour
 
             poiController.alerted = value; 
         }
-        if (value == true)
+        if (value)
         {
             // Start auto-cooldown, restarting one that still runs
             if (cooldownCoroutine != null) { StopCoroutine(cooldownCoroutine); }

@@ -26,7 +26,7 @@ public class SimpleInventory : MonoBehaviour
             {
                 // The item is moved to a fixed world position rather than destroyed, so it stays
                 // alive and referenced by the list.
-                item.transform.position = new UnityEngine.Vector3(0, 5, 95);
+                item.transform.position = new Vector3(0, 5, 95);
             }
         }
     }
