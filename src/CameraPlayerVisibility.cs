@@ -136,8 +136,8 @@ public class CameraPlayerVisibility : MonoBehaviour
         m.DisableKeyword("_ALPHABLEND_ON");
         m.EnableKeyword("_ALPHAPREMULTIPLY_ON");
 
-        // 3000 is Unity's Transparent queue, so faded walls draw after opaque geometry.
-        m.renderQueue = 3000 + order;
+        // Faded walls draw after opaque geometry.
+        m.renderQueue = (int)UnityEngine.Rendering.RenderQueue.Transparent + order;
 
         // Alpha is only changed on shaders that have _BaseColor; others switch blend mode but keep
         // their alpha.
