@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.AI;
 
 /// <summary>
 /// Marks characters tagged NPC entering and leaving this box, and picks walkable points inside it.
@@ -76,11 +77,11 @@ public class Room : MonoBehaviour
                 Random.Range(b.min.z, b.max.z)
             );
 
-            if (UnityEngine.AI.NavMesh.SamplePosition(
+            if (NavMesh.SamplePosition(
                     randomPoint,
-                    out UnityEngine.AI.NavMeshHit hit,
+                    out NavMeshHit hit,
                     2.0f,
-                    UnityEngine.AI.NavMesh.AllAreas))
+                    NavMesh.AllAreas))
             {
                 return hit.position;
             }
