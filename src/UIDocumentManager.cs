@@ -289,13 +289,8 @@ public class UIDocumentManager : MonoBehaviour
             if (activeFades.TryGetValue(doc, out var routine))
                 StopCoroutine(routine);
 
-            // A disabled document has no root to hide.
-            var root = doc.rootVisualElement;
-            if (root == null)
-                continue;
-
-            root.style.opacity = 0f;
-            root.style.display = DisplayStyle.None;
+            // A disabled document has no root, which HideVisualElement passes over.
+            HideVisualElement(doc.rootVisualElement);
         }
 
         activeFades.Clear();
