@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.Rendering;
 using System.Collections.Generic;
 
 public class CameraPlayerVisibility : MonoBehaviour
@@ -126,8 +127,8 @@ public class CameraPlayerVisibility : MonoBehaviour
         // Force URP material into Transparent mode
         m.SetFloat("_Surface", 1f); // 1 = Transparent
         m.SetFloat("_Blend", 1f); // premultiplied alpha
-        m.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.One);
-        m.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
+        m.SetInt("_SrcBlend", (int)BlendMode.One);
+        m.SetInt("_DstBlend", (int)BlendMode.OneMinusSrcAlpha);
 
         m.SetInt("_ZWrite", 0);
 
@@ -137,7 +138,7 @@ public class CameraPlayerVisibility : MonoBehaviour
         m.EnableKeyword("_ALPHAPREMULTIPLY_ON");
 
         // Faded walls draw after opaque geometry.
-        m.renderQueue = (int)UnityEngine.Rendering.RenderQueue.Transparent + order;
+        m.renderQueue = (int)RenderQueue.Transparent + order;
 
         // Alpha is only changed on shaders that have _BaseColor; others switch blend mode but keep
         // their alpha.
